@@ -1,0 +1,15 @@
+using UnityEngine;
+
+[CreateAssetMenu(fileName = "NewUtilityItem", menuName = "Game Content/Utility Item", order = 1)]
+public class UtilityItemSO : BaseItemSO
+{
+    public float healthGain;
+    public float maxHealthGain;
+    public int[] ammoGains;
+    public float cooldown;
+    public bool autoConsume;
+
+    public string ItemName { get; set; }
+    public float Value { get; set; }
+    public ShopItemSO.ItemType itemType { get; set; }
+}
