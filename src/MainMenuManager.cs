@@ -44,6 +44,7 @@ public class MainMenuManager : MonoBehaviour
 
     void TryHost()
     {
+        GameManager.instance.HostGame();
         Destroy(gameObject);
     }
 

@@ -89,7 +89,7 @@ public class ShopManager : MonoBehaviour
 
     void InitShop()
     {
-        for (int i = 0; i < GameManager.instance.allWeapons.Length; i++)
+        for (int i = 0; i < GameManager.instance.allWeapons.Count; i++)
         {
             BaseItemSO tempItem = GameManager.instance.allWeapons[i];
             if (tempItem.purchaseable == false)
@@ -99,7 +99,7 @@ public class ShopManager : MonoBehaviour
             shopListingUis.Add(tempShopListing);
         }
 
-        for (int i = 0; i < GameManager.instance.allUtilityItems.Length; i++)
+        for (int i = 0; i < GameManager.instance.allUtilityItems.Count; i++)
         {
             BaseItemSO tempItem = GameManager.instance.allUtilityItems[i];
             if (tempItem.purchaseable == false)
@@ -109,7 +109,7 @@ public class ShopManager : MonoBehaviour
             shopListingUis.Add(tempShopListing);
         }
 
-        for (int i = 0; i < GameManager.instance.allDeployables.Length; i++)
+        for (int i = 0; i < GameManager.instance.allDeployables.Count; i++)
         {
             BaseItemSO tempItem = GameManager.instance.allDeployables[i];
             if (tempItem.purchaseable == false)

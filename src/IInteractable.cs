@@ -1,0 +1,4 @@
+public interface IInteractable
+{
+    void OnInteract();
+}
