@@ -124,8 +124,8 @@ public static class Program
     /// <summary>Turns the local player's view onto the named object, as moving the mouse would.</summary>
     static string Aim(string name)
     {
-        GameObject target = Engine.Hierarchy().FirstOrDefault(g => g.activeInHierarchy && g.name == name);
-        PlayerController pc = GameManager.instance?.localPC;
+        PlayerController pc = GameManager.instance ? GameManager.instance.localPC : null;
+        GameObject target = Engine.Hierarchy().FirstOrDefault(g => g.activeInHierarchy && g.name == name && (pc == null || g.transform.root != pc.transform));
         if (target == null || pc == null) return "nothing to aim at: " + name + "\n";
         BoxCollider box = target.GetComponent<BoxCollider>();
         Vector3 point = target.transform.position + (box != null ? box.center : Vector3.zero);

@@ -84,7 +84,8 @@ public class PlayerController : NetworkBehaviour, IHealth
     {
         if (!IsOwner) return;
 
-        if (before > after)
+        // A fatal hit shows the death overlay instead; the flash would clear it
+        if (before > after && after > 0)
         {
             StartCoroutine("HurtFlash");
         }

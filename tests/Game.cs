@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using UnityEngine;
 using Xunit;
 
@@ -34,4 +38,32 @@ public abstract class Game : IDisposable
     protected static PlayerController Pc => GameManager.instance.localPC;
 
     protected static void Host() => Run("click Host", "wait 1.5");
+}
+
+public static class Find
+{
+    public static List<T> All<T>() where T : Component =>
+        Engine.Hierarchy().Where(g => g.activeInHierarchy).Select(g => g.GetComponent<T>()).Where(c => c != null).ToList();
+
+    public static GameObject Named(string name) => Engine.Hierarchy().FirstOrDefault(g => g.name == name);
+
+    /// <summary>The first zombie, moved to a spot in front of the player; aiming at "Zombie(Clone)" finds it.</summary>
+    public static EnemyController ZombieAt(Vector3 position)
+    {
+        EnemyController zombie = All<EnemyController>()[0];
+        zombie.transform.position = position;
+        return zombie;
+    }
+
+    /// <summary>Plays a second process that joins the host on the LAN port, as the Netcode stand-in's client does.</summary>
+    public static Socket SecondPlayer()
+    {
+        var socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+        socket.Connect(IPAddress.Loopback, 7777);
+        Program.Run("wait 0.1");
+        socket.Receive(new byte[16]);
+        socket.Send(Encoding.ASCII.GetBytes("ack\n"));
+        Program.Run("wait 0.1");
+        return socket;
+    }
 }
