@@ -440,10 +440,10 @@ public static class Scenes
         gm.itemDropPrefab = itemDrop;
 
         // World
-        GameObject keeper = Make("ShopKeeper", null, new Vector3(6, 0, 0));
+        GameObject keeper = Make("ShopKeeper", null, new Vector3(4, 0, 0));
         keeper.AddComponent<ShopKeeper>();
         keeper.AddComponent<BoxCollider>().center = new Vector3(0, 1, 0);
-        GameObject worldItem = Make("WorldMedkit", null, new Vector3(-6, 1, 0));
+        GameObject worldItem = Make("WorldMedkit", null, new Vector3(-4, 1, 0));
         worldItem.AddComponent<NetworkObject>();
         worldItem.AddComponent<PurchaseableWorldItem>().item = medkit;
         worldItem.AddComponent<BoxCollider>();

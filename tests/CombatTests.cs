@@ -217,6 +217,7 @@ public class CombatTests : Game
     [Fact]
     public void ADeadPlayerGreysOutMovesToARespawnPointAndComesBackWithStarterInventory()
     {
+        foreach (EnemyController zombie in Find.All<EnemyController>()) zombie.transform.position = new Vector3(0, 0, 80);
         Pc.ammo[WeaponScriptableObject.WeaponType.Pistol] = 0;
         Pc.TakeDamage(100, 0, false);
         Run("wait 0.1");
