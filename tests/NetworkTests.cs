@@ -6,7 +6,7 @@ using Xunit;
 public class LanTests : Game
 {
     /// <summary>Starts the example as another process and feeds it commands; its screen is the result.</summary>
-    public static Process SecondProcess(string commands)
+    public static Process SecondProcess(string commands, System.Text.StringBuilder log = null)
     {
         var start = new ProcessStartInfo("dotnet", "Example.dll")
         {
@@ -16,7 +16,7 @@ public class LanTests : Game
             RedirectStandardError = true
         };
         Process process = Process.Start(start);
-        process.ErrorDataReceived += (_, _) => { };
+        process.ErrorDataReceived += (_, e) => log?.AppendLine(e.Data);
         process.BeginErrorReadLine();
         process.StandardInput.Write(commands);
         process.StandardInput.Close();
@@ -55,5 +55,37 @@ public class LanTests : Game
         Assert.Contains("[Netcode] failed to connect to the server: Connection refused", Log);
         Assert.DoesNotContain("Exception", Log);
         Assert.False(Unity.Netcode.NetworkManager.Singleton.IsListening);
+    }
+}
+
+public class SteamTests : Game
+{
+    [Fact]
+    public void ALobbyIsCreatedListedSelectedAndJoinedThroughSteam()
+    {
+        var ownerLog = new System.Text.StringBuilder();
+        Process owner = LanTests.SecondProcess("click Create Lobby\nwait 6\nscreen\nquit\n", ownerLog);
+        var ownerScreen = owner.StandardOutput.ReadToEndAsync();
+        string name = Environment.UserName + "'s lobby";
+        for (int i = 0; i < 100 && !Screen.Contains("ServerTitle: " + name); i++)
+        {
+            Thread.Sleep(50);
+            Run("click Refresh");
+        }
+        Assert.Contains("ServerTitle: " + name + "\nPlayerCount: 1/10", Screen);
+        Run("click " + name);
+        Assert.Contains("LobbyTitle: " + name + "\nLobbyDescription: Started at ", Screen);
+        Run("click Join Lobby", "wait 2.2");
+        Assert.True(LanTests.RunWhile(owner, () => Gm.localPC != null));
+        Assert.Contains("Player_1 | 0 kills | 100 Gold", ownerScreen.Result);
+        Assert.Contains("someone joined lobby", ownerLog.ToString());
+    }
+
+    [Fact]
+    public void RefreshWithNoLobbyListsNothing()
+    {
+        Run("click Refresh");
+        Assert.DoesNotContain("ServerTitle", Screen);
+        Assert.DoesNotContain("Exception", Log);
     }
 }
