@@ -22,7 +22,7 @@ namespace Unity.Netcode
     [AttributeUsage(AttributeTargets.Method)]
     public class ClientRpcAttribute : Attribute { }
 
-    public enum NetworkVariableReadPermission { Everyone, Owner }
+    public enum NetworkVariableReadPermission { Everyone }
     public enum NetworkVariableWritePermission { Server, Owner }
 
     [Serializable]
@@ -149,7 +149,6 @@ namespace Unity.Netcode
 
     public class NetworkClient
     {
-        public ulong ClientId;
         public NetworkObject PlayerObject;
     }
 
@@ -182,7 +181,6 @@ namespace Unity.Netcode
         public ulong LocalClientId { get; private set; }
         public bool IsServer { get; private set; }
         public bool IsHost { get; private set; }
-        public bool IsClient { get; private set; }
         public bool IsListening { get; private set; }
 
         NetworkTransport transport;
@@ -210,7 +208,7 @@ namespace Unity.Netcode
                 Debug.Log("[Netcode] cannot listen: " + e.Message);
                 return false;
             }
-            IsServer = IsHost = IsClient = IsListening = true;
+            IsServer = IsHost = IsListening = true;
             LocalClientId = 0;
             LocalClient = AddClient(0);
             OnServerStarted?.Invoke();
@@ -222,7 +220,7 @@ namespace Unity.Netcode
         {
             if (IsListening) return false;
             transport = NetworkConfig.NetworkTransport;
-            IsClient = IsListening = true;
+            IsListening = true;
             handshakeSent[0] = clock.ElapsedMilliseconds;
             try
             {
@@ -248,7 +246,7 @@ namespace Unity.Netcode
             if (transport) transport.Stop();
             ConnectedClients.Clear();
             LocalClient = null;
-            IsServer = IsHost = IsClient = IsListening = false;
+            IsServer = IsHost = IsListening = false;
         }
 
         NetworkClient AddClient(ulong id)
@@ -257,7 +255,7 @@ namespace Unity.Netcode
             player.OwnerClientId = id;
             player.IsPlayerObject = true;
             player.Spawn();
-            return ConnectedClients[id] = new NetworkClient { ClientId = id, PlayerObject = player };
+            return ConnectedClients[id] = new NetworkClient { PlayerObject = player };
         }
 
         void Update()

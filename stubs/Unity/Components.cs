@@ -34,7 +34,7 @@ namespace UnityEngine
         public void Pause() { }
     }
 
-    public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
+    public enum ParticleSystemStopBehavior { StopEmitting }
 
     public class ParticleSystem : Component
     {
@@ -62,7 +62,7 @@ namespace UnityEngine
         public Vector2 sizeDelta;
     }
 
-    public enum KeyCode { None, B, C, G, H, J, U, Escape }
+    public enum KeyCode { B, C, G, H, J, U, Escape }
 
     public static class Input
     {
@@ -80,7 +80,7 @@ namespace UnityEngine
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
     }
 
-    public enum CursorLockMode { None, Locked, Confined }
+    public enum CursorLockMode { None, Locked }
 
     public static class Cursor
     {
@@ -121,7 +121,7 @@ namespace UnityEngine.SceneManagement
         public int buildIndex;
     }
 
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     public static class SceneManager
     {
