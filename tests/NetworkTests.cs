@@ -23,6 +23,17 @@ public class LanTests : Game
         return process;
     }
 
+    /// <summary>Runs this process's frames in real time, as the program does, for the other process to keep up.</summary>
+    public static void RealTime(double seconds)
+    {
+        var clock = Stopwatch.StartNew();
+        while (clock.Elapsed.TotalSeconds < seconds)
+        {
+            Run("wait 0.05");
+            Thread.Sleep(50);
+        }
+    }
+
     /// <summary>Runs this process's frames in real time until the other one ends; true if the condition held once.</summary>
     public static bool RunWhile(Process other, Func<bool> condition)
     {
@@ -75,7 +86,8 @@ public class SteamTests : Game
         Assert.Contains("ServerTitle: " + name + "\nPlayerCount: 1/10", Screen);
         Run("click " + name);
         Assert.Contains("LobbyTitle: " + name + "\nLobbyDescription: Started at ", Screen);
-        Run("click Join Lobby", "wait 2.2");
+        Run("click Join Lobby");
+        LanTests.RealTime(2.2);
         Assert.True(LanTests.RunWhile(owner, () => Gm.localPC != null));
         Assert.Contains("Player_1 | 0 kills | 100 Gold", ownerScreen.Result);
         Assert.Contains("someone joined lobby", ownerLog.ToString());
