@@ -15,6 +15,16 @@ public class MenuTests : Game
         Assert.Equal(new[] { "Pistol", "Knife", null }, Pc.weapons.ConvertAll(w => w?.itemName));
         Assert.True(Gm.IsHost);
     }
+
+    [Fact]
+    public void PlayLoadsTheGameWithNoNetworkAndHKeyHosts()
+    {
+        Run("click Play", "wait 0.5");
+        Assert.Null(Pc);
+        Assert.Contains("Leaderboard: \n", Screen);
+        Run("key H", "wait 0.2");
+        Assert.Contains("Leaderboard: Player_0 | 0 kills | 100 Gold | 0 ms", Screen);
+    }
 }
 
 public class MenuJobsTests : Game
