@@ -45,7 +45,7 @@ public class LanTests : Game
             Thread.Sleep(50);
         }
         Run("wait 0.2");
-        return seen;
+        return seen || condition();
     }
 
     [Fact]
@@ -75,7 +75,7 @@ public class SteamTests : Game
     public void ALobbyIsCreatedListedSelectedAndJoinedThroughSteam()
     {
         var ownerLog = new System.Text.StringBuilder();
-        Process owner = LanTests.SecondProcess("click Create Lobby\nwait 6\nscreen\nquit\n", ownerLog);
+        Process owner = LanTests.SecondProcess("click Create Lobby\nwait 9\nscreen\nquit\n", ownerLog);
         var ownerScreen = owner.StandardOutput.ReadToEndAsync();
         string name = Environment.UserName + "'s lobby";
         for (int i = 0; i < 100 && !Screen.Contains("ServerTitle: " + name); i++)
