@@ -1,12 +1,14 @@
 using System;
 using System.Diagnostics;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
-public class LanTests : Game
+/// <summary>Another process of the example, fed commands; its standard output is its screen.</summary>
+public static class OtherProcess
 {
-    /// <summary>Starts the example as another process and feeds it commands; its screen is the result.</summary>
-    public static Process SecondProcess(string commands, System.Text.StringBuilder log = null)
+    /// <summary>Starts it with these commands typed in; its standard error goes to the log, if given.</summary>
+    public static Process Start(string commands, System.Text.StringBuilder log = null)
     {
         var start = new ProcessStartInfo("dotnet", "Example.dll")
         {
@@ -29,7 +31,7 @@ public class LanTests : Game
         var clock = Stopwatch.StartNew();
         while (clock.Elapsed.TotalSeconds < seconds)
         {
-            Run("wait 0.05");
+            Program.Run("wait 0.05");
             Thread.Sleep(50);
         }
     }
@@ -40,23 +42,26 @@ public class LanTests : Game
         bool seen = false;
         while (!other.HasExited)
         {
-            Run("wait 0.05");
+            Program.Run("wait 0.05");
             seen |= condition();
             Thread.Sleep(50);
         }
-        Run("wait 0.2");
+        Program.Run("wait 0.2");
         return seen || condition();
     }
+}
 
+public class LanTests : Game
+{
     [Fact]
-    public void ASecondProcessJoinsByIpAndIsDroppedWhenItQuits()
+    public async Task ASecondProcessJoinsByIpAndIsDroppedWhenItQuits()
     {
         Host();
-        Process client = SecondProcess("set IP 127.0.0.1\nclick Join\nwait 2\nscreen\nquit\n");
+        Process client = OtherProcess.Start("set IP 127.0.0.1\nclick Join\nwait 2\nscreen\nquit\n");
         var output = client.StandardOutput.ReadToEndAsync();
-        Assert.True(RunWhile(client, () => Screen.Contains("Player_1 | 0 kills | 100 Gold")));
+        Assert.True(OtherProcess.RunWhile(client, () => Screen.Contains("Player_1 | 0 kills | 100 Gold")));
         Assert.DoesNotContain("Player_1", Screen);
-        Assert.Contains("Crosshair: size 5 x 5", output.Result);
+        Assert.Contains("Crosshair: size 5 x 5", await output);
     }
 
     [Fact]
@@ -72,10 +77,10 @@ public class LanTests : Game
 public class SteamTests : Game
 {
     [Fact]
-    public void ALobbyIsCreatedListedSelectedAndJoinedThroughSteam()
+    public async Task ALobbyIsCreatedListedSelectedAndJoinedThroughSteam()
     {
         var ownerLog = new System.Text.StringBuilder();
-        Process owner = LanTests.SecondProcess("click Create Lobby\nwait 9\nscreen\nquit\n", ownerLog);
+        Process owner = OtherProcess.Start("click Create Lobby\nwait 9\nscreen\nquit\n", ownerLog);
         var ownerScreen = owner.StandardOutput.ReadToEndAsync();
         string name = Environment.UserName + "'s lobby";
         for (int i = 0; i < 100 && !Screen.Contains("ServerTitle: " + name); i++)
@@ -87,9 +92,9 @@ public class SteamTests : Game
         Run("click " + name);
         Assert.Contains("LobbyTitle: " + name + "\nLobbyDescription: Started at ", Screen);
         Run("click Join Lobby");
-        LanTests.RealTime(2.2);
-        Assert.True(LanTests.RunWhile(owner, () => Gm.localPC != null));
-        Assert.Contains("Player_1 | 0 kills | 100 Gold", ownerScreen.Result);
+        OtherProcess.RealTime(2.2);
+        Assert.True(OtherProcess.RunWhile(owner, () => Gm.localPC != null));
+        Assert.Contains("Player_1 | 0 kills | 100 Gold", await ownerScreen);
         Assert.Contains("someone joined lobby", ownerLog.ToString());
     }
 
