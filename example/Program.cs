@@ -38,8 +38,14 @@ public static class Program
             if (waitFrames > 0) waitFrames--;
             else if (lines.TryTake(out string line))
             {
-                string output = Execute(line, out waitFrames);
-                if (output != null) Console.Write(output);
+                try
+                {
+                    Console.Write(Execute(line, out waitFrames));
+                }
+                catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException)
+                {
+                    Console.WriteLine("cannot read '" + line + "': " + e.Message);
+                }
             }
             else if (lines.IsCompleted) break;
             Engine.Frame();
@@ -83,10 +89,7 @@ public static class Program
                 string[] parts = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
                 float[] numbers = parts.Skip(1).Select(p => float.Parse(p, CultureInfo.InvariantCulture)).ToArray();
                 object value = numbers.Length >= 2 ? new Vector2(numbers[0], numbers[1]) : numbers.Length == 1 ? numbers[0] : 1f;
-                foreach (PlayerInput input in Engine.Hierarchy().Where(g => g.activeInHierarchy).Select(g => g.GetComponent<PlayerInput>()).Where(p => p != null))
-                {
-                    input.Send(parts[0], new InputValue(value));
-                }
+                foreach (PlayerInput input in Active<PlayerInput>()) input.Send(parts[0], new InputValue(value));
                 return null;
             case "aim":
                 return Aim(rest);
@@ -119,7 +122,7 @@ public static class Program
     }
 
     static System.Collections.Generic.IEnumerable<T> Active<T>() where T : Behaviour =>
-        Engine.Hierarchy().Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponentsInChildren<T>().Where(c => c.gameObject == g && c.enabled));
+        Engine.Hierarchy().Where(g => g.activeInHierarchy).Select(g => g.GetComponent<T>()).Where(c => c != null && c.enabled);
 
     /// <summary>Turns the local player's view onto the named object, as moving the mouse would.</summary>
     static string Aim(string name)
@@ -144,7 +147,7 @@ public static class Program
         var screen = new StringBuilder();
         foreach (GameObject go in Engine.Hierarchy().Where(g => g.activeInHierarchy))
         {
-            foreach (Component c in go.GetComponentsInChildren<Component>().Where(c => c.gameObject == go))
+            foreach (Component c in go.GetComponents<Component>())
             {
                 string shown = c switch
                 {

@@ -184,17 +184,18 @@ namespace UnityEngine
             if (b.enabled && !b.destroyed) Send(b, "OnEnable");
         }
 
-        internal static void ActivationChanged(GameObject go, bool active)
+        internal static void Activated(List<Behaviour> behaviours)
         {
-            foreach (Behaviour b in Tree(go).Where(g => g.activeSelf).SelectMany(g => g.components).OfType<Behaviour>().ToList())
+            foreach (Behaviour b in behaviours)
             {
-                if (active)
-                {
-                    if (settingUp && !b.awoken) waitingForSetUp.Add(b);
-                    else Wake(b);
-                }
-                else if (b.awoken && b.enabled) Send(b, "OnDisable");
+                if (settingUp && !b.awoken) waitingForSetUp.Add(b);
+                else Wake(b);
             }
+        }
+
+        internal static void Deactivated(List<Behaviour> behaviours)
+        {
+            foreach (Behaviour b in behaviours.Where(b => b.awoken && b.enabled)) Send(b, "OnDisable");
         }
 
         internal static void ScheduleDestroy(Object obj, float t) => destroys.Add((obj, Time.time + t));

@@ -63,9 +63,10 @@ namespace UnityEngine
         public void SetActive(bool value)
         {
             if (activeSelf == value) return;
-            bool before = activeInHierarchy;
+            List<Behaviour> wasActive = Engine.Tree(this).Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<Behaviour>().ToList();
             activeSelf = value;
-            if (before != activeInHierarchy) Engine.ActivationChanged(this, value);
+            if (value) Engine.Activated(Engine.Tree(this).Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<Behaviour>().ToList());
+            else Engine.Deactivated(wasActive);
         }
 
         public T AddComponent<T>() where T : Component, new() => (T)AddComponent(typeof(T));
@@ -81,6 +82,7 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
+        public T[] GetComponents<T>() => components.OfType<T>().ToArray();
         public T GetComponentInChildren<T>() => GetComponentsInChildren<T>().FirstOrDefault();
         public T[] GetComponentsInChildren<T>() => Engine.Tree(this).Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<T>()).ToArray();
     }
