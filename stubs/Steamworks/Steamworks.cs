@@ -58,7 +58,9 @@ namespace Steamworks
             else File.WriteAllText(PortFile(SteamId), port.ToString());
         }
 
-        internal static int PublishedPort(ulong steamId) => int.Parse(File.ReadAllText(PortFile(steamId)));
+        internal static int PublishedPort(ulong steamId) => File.Exists(PortFile(steamId))
+            ? int.Parse(File.ReadAllText(PortFile(steamId)))
+            : throw new InvalidOperationException("no host is running under Steam id " + steamId);
 
         internal static bool IsRunning(int processId)
         {
