@@ -7,14 +7,22 @@ public class CombatTests : Game
     public CombatTests() => Host();
 
     [Fact]
-    public void MoveSprintJumpCrouchAndLook()
+    public void MoveSprintSlideDashJumpCrouchAndLook()
     {
         Run("input Move 0 1", "wait 1");
         Assert.InRange(Pc.transform.position.z, 4f, 6.5f);
         Run("input Sprint 1", "wait 0.5");
         Assert.True(Pc.curStamina < Pc.maxStamina);
         Assert.True(Pc.cam.fieldOfView > Pc.fov);
-        Run("input Sprint 0", "input Move 0 0", "wait 0.5");
+        Run("input Slide 1");
+        Assert.Equal(PlayerMovementController.MoveState.Sliding, Pc.curMovementState.Value);
+        Run("input Slide 0", "input Sprint 0", "wait 1.5");
+        float z = Pc.transform.position.z;
+        Run("input Dash", "wait 0.3");
+        Assert.Equal(PlayerMovementController.MoveState.Dashing, Pc.curMovementState.Value);
+        Assert.True(Pc.transform.position.z - z > 3f);
+        Assert.Contains("[sound] dash_whoosh", Log);
+        Run("input Move 0 0", "wait 0.5");
         float stamina = Pc.curStamina;
         Run("input Jump", "wait 0.1");
         Assert.Equal(stamina - 0.5f, Pc.curStamina, 3);
