@@ -6,6 +6,9 @@ public class CombatTests : Game
 {
     public CombatTests() => Host();
 
+    static readonly System.Reflection.FieldInfo Aggression =
+        typeof(EnemyController).GetField("curAggression", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+
     [Fact]
     public void MoveSprintSlideDashJumpCrouchAndLook()
     {
@@ -187,10 +190,23 @@ public class CombatTests : Game
         EnemyController zombie = Find.ZombieAt(new Vector3(0, 0, 30));
         zombie.GetComponent<UnityEngine.AI.NavMeshAgent>().enabled = false;
         Gm.soundManager.AgroZombies(new Vector3(0, 0, 28), 1);
-        var aggression = typeof(EnemyController).GetField("curAggression", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-        Assert.True((float)aggression.GetValue(zombie) >= 0.9f);
+        Assert.True((float)Aggression.GetValue(zombie) >= 0.9f);
         Run("wait 18");
         Assert.False(zombie);
+    }
+
+    [Fact]
+    public void ZombiesGrowAggressiveNearAPlayerAndLessWhenTheyCrouch()
+    {
+        EnemyController zombie = Find.ZombieAt(new Vector3(0, 0, 10));
+        zombie.GetComponent<UnityEngine.AI.NavMeshAgent>().enabled = false;
+        Find.All<EnemyController>()[1].transform.position = new Vector3(0, 0, 80);
+        Aggression.SetValue(zombie, 0.5f);
+        Run("input Slide 1", "wait 1");
+        Assert.True((float)Aggression.GetValue(zombie) < 0.5f);
+        Aggression.SetValue(zombie, 0.5f);
+        Run("input Slide 0", "wait 1");
+        Assert.True((float)Aggression.GetValue(zombie) > 0.5f);
     }
 
     [Fact]
