@@ -230,7 +230,7 @@ public class CombatTests : Game
     [Fact]
     public void GoldGoesToTheKillerAndAHostKillIsSplitAmongAllPlayers()
     {
-        using var second = Find.SecondPlayer();
+        using var second = JoinSecondPlayer();
         var zombies = Find.All<EnemyController>();
         zombies[0].TakeDamage(100, 0, false);
         Assert.Equal(new[] { 105f, 105f }, Gm.playerMatchInfos.Select(p => p.gold));

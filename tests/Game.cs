@@ -38,6 +38,18 @@ public abstract class Game : IDisposable
     protected static PlayerController Pc => GameManager.instance.localPC;
 
     protected static void Host() => Run("click Host", "wait 1.5");
+
+    /// <summary>Plays a second process that joins the host on the LAN port, as the Netcode stand-in's client does.</summary>
+    protected static Socket JoinSecondPlayer()
+    {
+        var socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+        socket.Connect(IPAddress.Loopback, 7777);
+        Run("wait 0.1");
+        socket.Receive(new byte[16]);
+        socket.Send(Encoding.ASCII.GetBytes("ack\n"));
+        Run("wait 0.1");
+        return socket;
+    }
 }
 
 public static class Find
@@ -53,17 +65,5 @@ public static class Find
         EnemyController zombie = All<EnemyController>()[0];
         zombie.transform.position = position;
         return zombie;
-    }
-
-    /// <summary>Plays a second process that joins the host on the LAN port, as the Netcode stand-in's client does.</summary>
-    public static Socket SecondPlayer()
-    {
-        var socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-        socket.Connect(IPAddress.Loopback, 7777);
-        Program.Run("wait 0.1");
-        socket.Receive(new byte[16]);
-        socket.Send(Encoding.ASCII.GetBytes("ack\n"));
-        Program.Run("wait 0.1");
-        return socket;
     }
 }

@@ -27,7 +27,7 @@ public class PvpTests : Game
     [Fact]
     public void KillingAPlayerGivesAKillAndTheirGoldAndTheTimerNamesTheWinner()
     {
-        using var second = Find.SecondPlayer();
+        using var second = JoinSecondPlayer();
         GameObject other = Find.All<PlayerController>().First(p => p != Pc).gameObject;
         other.transform.position = new Vector3(0, 0, 5);
         Run("input Fire", "input Fire 0", "wait 1.1", "aim Body", "input Fire", "input Fire 0", "wait 0.3", "aim Body", "input Fire", "input Fire 0", "wait 0.1");
@@ -44,7 +44,7 @@ public class PvpTests : Game
     [Fact]
     public void TheWinnerIsTheHighestScore()
     {
-        using var second = Find.SecondPlayer();
+        using var second = JoinSecondPlayer();
         Gm.IncrementScore(1);
         Run("wait 30");
         Assert.Contains("WinText: Player_1 Wins!", Screen);

@@ -107,7 +107,7 @@ public class ShopTests : Game
     {
         Run("key C");
         Assert.Equal(80f, Gold);
-        using var second = Find.SecondPlayer();
+        using var second = JoinSecondPlayer();
         Run("key C");
         Assert.Equal(new[] { 64f, 116f }, Gm.playerMatchInfos.Select(p => p.gold));
     }
