@@ -97,7 +97,6 @@ namespace UnityEngine
     {
         public Vector3 point;
         public Vector3 normal;
-        public float distance;
         public Collider collider;
         public Transform transform => collider.transform;
     }
@@ -121,21 +120,20 @@ namespace UnityEngine
             {
                 if ((layerMask & (1 << c.gameObject.layer)) == 0 || c.Contains(origin)) continue;
                 var (center, half) = c.Box;
+                float[] o = { origin.x, origin.y, origin.z }, dir = { d.x, d.y, d.z };
+                float[] lo = { center.x - half.x, center.y - half.y, center.z - half.z };
+                float[] hi = { center.x + half.x, center.y + half.y, center.z + half.z };
                 float tMin = 0f, tMax = best;
                 int axis = -1;
                 bool missed = false;
                 for (int i = 0; i < 3 && !missed; i++)
                 {
-                    float o = i == 0 ? origin.x : i == 1 ? origin.y : origin.z;
-                    float dir = i == 0 ? d.x : i == 1 ? d.y : d.z;
-                    float lo = (i == 0 ? center.x - half.x : i == 1 ? center.y - half.y : center.z - half.z);
-                    float hi = (i == 0 ? center.x + half.x : i == 1 ? center.y + half.y : center.z + half.z);
-                    if (Math.Abs(dir) < 1e-8f)
+                    if (Math.Abs(dir[i]) < 1e-8f)
                     {
-                        missed = o < lo || o > hi;
+                        missed = o[i] < lo[i] || o[i] > hi[i];
                         continue;
                     }
-                    float t1 = (lo - o) / dir, t2 = (hi - o) / dir;
+                    float t1 = (lo[i] - o[i]) / dir[i], t2 = (hi[i] - o[i]) / dir[i];
                     if (t1 > t2) (t1, t2) = (t2, t1);
                     if (t1 > tMin)
                     {
@@ -147,11 +145,10 @@ namespace UnityEngine
                 }
                 if (missed || axis < 0 || tMin > best) continue;
                 best = tMin;
-                float sign = (axis == 0 ? d.x : axis == 1 ? d.y : d.z) > 0 ? -1f : 1f;
+                float sign = dir[axis] > 0 ? -1f : 1f;
                 hitInfo = new RaycastHit
                 {
                     point = origin + d * tMin,
-                    distance = tMin,
                     collider = c,
                     normal = axis == 0 ? new Vector3(sign, 0, 0) : axis == 1 ? new Vector3(0, sign, 0) : new Vector3(0, 0, sign)
                 };
