@@ -145,7 +145,7 @@ namespace UnityEngine
         }
 
         /// <summary>SendMessage: every behaviour on the object that has the method.</summary>
-        public static void SendMessage(GameObject target, string method, params object[] args)
+        internal static void SendMessage(GameObject target, string method, params object[] args)
         {
             foreach (Behaviour b in target.components.OfType<Behaviour>().ToList()) Send(b, method, args);
         }
