@@ -79,6 +79,12 @@ public class PlayerWeaponController : MonoBehaviour
             UpdateHeldWeapon();
         }
 
+        // A remote player's copy only shows the held model; its gun state lives on its owner
+        if (curGun == null)
+        {
+            return;
+        }
+
         //check to see if shot is ready, this'll be called every frame!!
         curGun.shotTimer -= Time.deltaTime; 
 
@@ -121,10 +127,13 @@ public class PlayerWeaponController : MonoBehaviour
             resultantSpread *= curGun.scopedSpreadMultiplier;
         }
         // Spread returns to its resting value through three decays; the last is scaled by resting
-        // over current spread, dividing by zero if current spread is zero.
+        // over current spread, and is skipped once spread rests, where both may be zero.
         curSpread = Mathf.Lerp(curSpread, resultantSpread, Time.deltaTime * curGun.spreadDecay);
         curSpread = Mathf.MoveTowards(curSpread, resultantSpread, Time.deltaTime * curGun.spreadLinearFalloff);
-        curSpread = Mathf.MoveTowards(curSpread, resultantSpread, Time.deltaTime * (resultantSpread / curSpread) * curGun.spreadExponentialFalloff);
+        if (curSpread != resultantSpread)
+        {
+            curSpread = Mathf.MoveTowards(curSpread, resultantSpread, Time.deltaTime * (resultantSpread / curSpread) * curGun.spreadExponentialFalloff);
+        }
         // Crosshair size is five times spread, e.g. spread 2 draws at 10.
         float spreadToUIMultiplier = 5f;
         GameManager.instance.uiManager.crosshairController.SetCrosshairSpread(curSpread * spreadToUIMultiplier);
@@ -134,6 +143,11 @@ public class PlayerWeaponController : MonoBehaviour
 
     private void GunDragUpdate()
     {
+        if (curGun == null)
+        {
+            return;
+        }
+
         //Apply movement rules to gun drag
         var rotMult = gunDragRotMultiplier * Time.deltaTime / curGun.weightClass.gunSwayRotMultiplier;
         // Position uses fixedDeltaTime though this runs in LateUpdate, so the step does not follow
@@ -270,9 +284,8 @@ public class PlayerWeaponController : MonoBehaviour
                     //ignore shots from self
                     if (hit.transform.root == transform)
                     {
-                        // A self hit returns from the whole method, skipping later pellets, hit
-                        // sounds, recoil and animation.
-                        return;
+                        // A self hit skips only this pellet.
+                        continue;
                     }
 
                     IHealth target = hit.transform.root.GetComponent<IHealth>();
@@ -376,6 +389,7 @@ public class PlayerWeaponController : MonoBehaviour
     {
         if (pc.isFrozen || pc.isDead)
         {
+            fireInput = false;
             return;
         }
         fireInput = value.isPressed;
@@ -398,6 +412,7 @@ public class PlayerWeaponController : MonoBehaviour
     {
         if (pc.isFrozen || pc.isDead)
         {
+            scopeInput = false;
             return;
         }
         scopeInput = value.isPressed;
@@ -512,7 +527,7 @@ public class PlayerWeaponController : MonoBehaviour
         }
 
         //Handle one-handed guns
-        if (curGun.isOneHanded)
+        if (GameManager.instance.allWeapons[pc.curGlobalWeaponIndex.Value].isOneHanded)
         {
             pc.leftHandIK.weight = 0f;
         }

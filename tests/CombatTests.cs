@@ -93,8 +93,15 @@ public class CombatTests : Game
         Run("input Scope 0", "input Fire 1", "wait 0.5", "input Fire 0");
         Assert.InRange(rifle.curMagazineCount, 23, 26);
         Assert.True(Find.Named("Crosshair").GetComponent<RectTransform>().sizeDelta.x > resting);
+        Run("input Fire 1", "key B", "input Fire 0", "key B");
+        float left = rifle.curMagazineCount;
+        Run("wait 0.5");
+        Assert.Equal(left, rifle.curMagazineCount);
         Run("input WeaponSwap1");
         Assert.Equal("Pistol", Pc.pwc.curGun.itemName);
+        Gm.allWeapons.Find(w => w.isMelee).baseSpread = 0;
+        Run("input WeaponSwap2", "wait 2");
+        Assert.Equal(0f, Find.Named("Crosshair").GetComponent<RectTransform>().sizeDelta.x);
     }
 
     [Fact]

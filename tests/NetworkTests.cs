@@ -61,6 +61,7 @@ public class LanTests : Game
         var output = client.StandardOutput.ReadToEndAsync();
         Assert.True(OtherProcess.RunWhile(client, () => Screen.Contains("Player_1 | 0 kills | 100 Gold")));
         Assert.DoesNotContain("Player_1", Screen);
+        Assert.DoesNotContain("Exception", Log);
         Assert.Contains("Crosshair: size 5 x 5", await output);
     }
 
