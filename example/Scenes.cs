@@ -394,7 +394,6 @@ public static class Scenes
         gm.shopManager = shop;
         gm.soundManager = gameManagerObject.AddComponent<SoundManager>();
         gm.soundManager.soundPrefab = sound;
-        gm.soundManager.agroStrengthMultiplier = gm.soundManager.agroScanRadius;
         foreach (string id in new[] { "cancel", "dash_whoosh", "headshot", "heal", "hit", "impact_sound", "punch_hit", "punch_whoosh", "gold", "kill_player", "footstep", "p1", "rifle", "launcher", "knife" })
         {
             var clip = new AudioClip { name = id, length = 0.5f };

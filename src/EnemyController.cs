@@ -188,7 +188,10 @@ public class EnemyController : NetworkBehaviour, IHealth
         curAggression += Mathf.Clamp(aggressionGainDistanceCutoff - curDistanceFromPlayer, -1, 0) * aggressionFallSpeed * Time.deltaTime;
         curAggression = Mathf.Clamp01(curAggression);
 
-        anim.SetFloat("Speed", curAggression);
+        if (!changeAnimatorSpeed)
+        {
+            anim.SetFloat("Speed", curAggression);
+        }
 
         navAgent.speed = Mathf.Lerp(minMoveSpeed, maxMoveSpeed, curAggression);
 
@@ -348,8 +351,14 @@ public class EnemyController : NetworkBehaviour, IHealth
         // get list of player gameobjects for us to access
         foreach (var player in playerControllers)
         {
-            if(player.health.Value >= 0) // alive so far
+            if(player.health.Value > 0) // alive so far
                 gos.Add(player.gameObject);
+        }
+
+        // With every player dead there is no one to chase until one respawns
+        if (gos.Count == 0)
+        {
+            return;
         }
 
         nearestPlayer = FindClosest(gos).GetComponent<PlayerController>();

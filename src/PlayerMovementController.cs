@@ -134,9 +134,11 @@ public class PlayerMovementController : MonoBehaviour
             slideSoundEffect.Pause();
         }
 
-        // When slideVelocity is zero its normalized vector is zero, and LookRotation gets a zero
-        // forward.
-        SlideParent.transform.rotation = quaternion.LookRotation(slideVelocity.normalized, Vector3.up);
+        // A zero slideVelocity has no direction to face, so the last rotation stays.
+        if (slideVelocity != Vector3.zero)
+        {
+            SlideParent.transform.rotation = quaternion.LookRotation(slideVelocity.normalized, Vector3.up);
+        }
     }
 
     private void MovementUpdate()
@@ -181,6 +183,8 @@ public class PlayerMovementController : MonoBehaviour
             // Held at full gravity while grounded, not zero, so the controller keeps touching
             // ground down slopes and isGrounded stays true.
             verticalVelocity = -9.81f; // small constant to maintain stable grounding when running
+            // Jump momentum ends on the ground, so walking off a ledge keeps air control
+            inAirVelocity = Vector3.zero;
         }
         else
         {
@@ -425,8 +429,8 @@ public class PlayerMovementController : MonoBehaviour
             }
             dashDirection = inputDir;
 
-            // EndDash may already have run through a slide or jump; this timer still fires later
-            // and sets it false again.
+            // A timer left by an earlier dash that a slide or jump ended must not cut this one short.
+            CancelInvoke("EndDash");
             Invoke("EndDash", dashDuration);
         }
     }

@@ -15,6 +15,7 @@ public class Projectile : NetworkBehaviour
     [HideInInspector]
     public bool isTracking;
     private Transform trackTransform;
+    private bool hasDetonated;
 
     private MF.TargetType targetPlayers = MF.TargetType.Both;
 
@@ -63,6 +64,13 @@ public class Projectile : NetworkBehaviour
 
     void Detonate()
     {
+        // Destroy waits for the end of the frame; a second contact in the same step must not explode again
+        if (hasDetonated)
+        {
+            return;
+        }
+        hasDetonated = true;
+
         List<IHealth> _hit = MF.DamageCast(transform.position, explosionRadius, targetPlayers);
         for (int i = 0; i < _hit.Count; i++)
         {
@@ -81,6 +89,7 @@ public class Projectile : NetworkBehaviour
     public void Init(Vector3 dir, float speed, float damage, ulong _originID = 0, MF.TargetType targetType = MF.TargetType.Both)
     {
         originID = _originID;
+        targetPlayers = targetType;
         // Init can run before Start, so the Rigidbody is fetched here too.
         if (rb == null)
         {

@@ -56,7 +56,7 @@ public class SoundManager : MonoBehaviour
             tempAudioSource.PlayDelayed(delay);
         }
 
-        GameObject.Destroy(tempgo,tempAudioSource.clip.length + 0.1f);
+        GameObject.Destroy(tempgo,delay + tempAudioSource.clip.length + 0.1f);
     }
 
     public void AgroZombies(Vector3 pos, float volume)
@@ -73,7 +73,7 @@ public class SoundManager : MonoBehaviour
                 if (ec != null)
                 {
                     agroedZombies.Add(ec.transform);
-                    ec.AddAggression(1 - Vector3.Distance(ec.transform.position, pos) / agroStrengthMultiplier);
+                    ec.AddAggression((1 - Vector3.Distance(ec.transform.position, pos) / agroScanRadius) * agroStrengthMultiplier);
                 }
             }
         }

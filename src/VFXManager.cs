@@ -34,5 +34,6 @@ public class VFXManager : MonoBehaviour
         LineRenderer trailLineRenderer = tempTrail.GetComponent<LineRenderer>();
         trailLineRenderer.SetPosition(0,start);
         trailLineRenderer.SetPosition(1,end);
+        Destroy(tempTrail,lifetime);
     }
 }

@@ -35,6 +35,13 @@ public class CombatTests : Game
         Assert.True(Pc.cameraHolder.localPosition.y < 1.1f);
         Run("input Slide 0", "input Look 10 0", "wait 0.5", "input Look 0 0");
         Assert.True(Pc.transform.forward.x > 0.5f);
+        Run("input Move 0 1", "input Sprint 1", "wait 0.3", "input Jump", "wait 1.5", "input Sprint 0", "input Move 0 0", "wait 0.5");
+        Pc.transform.position += Vector3.up * 3;
+        Vector3 ledge = Pc.transform.position;
+        Run("wait 0.3");
+        Assert.True(Pc.transform.position.y < ledge.y);
+        Assert.Equal(ledge.x, Pc.transform.position.x, 1);
+        Assert.Equal(ledge.z, Pc.transform.position.z, 1);
     }
 
     [Fact]
@@ -60,7 +67,9 @@ public class CombatTests : Game
         Assert.Contains("[sound] hit", Log);
         Assert.NotNull(Find.Named("impactEffect(Clone)"));
         Assert.NotNull(Find.Named("BulletTrail(Clone)"));
-        Run("wait 0.3", "aim Head", "input Fire", "input Fire 0");
+        Run("wait 0.3");
+        Assert.Null(Find.Named("BulletTrail(Clone)"));
+        Run("aim Head", "input Fire", "input Fire 0");
         Assert.True(zombie.health.Value <= 0f);
         Assert.Contains("[sound] headshot", Log);
     }
@@ -111,13 +120,16 @@ public class CombatTests : Game
         Run("input WeaponSwap3", "input Fire", "input Fire 0", "wait 1.1");
         var zombies = Find.All<EnemyController>();
         zombies[0].transform.position = new Vector3(0, 0, 6);
-        zombies[1].transform.position = new Vector3(1.5f, 0, 6.5f);
+        zombies[1].transform.position = new Vector3(0.4f, 0, 6);
         Run("aim Zombie(Clone)", "input Fire", "input Fire 0");
         Assert.NotNull(Find.Named("Rocket(Clone)"));
         Run("wait 0.5");
         Assert.Null(Find.Named("Rocket(Clone)"));
         Assert.All(zombies, z => Assert.Equal(5f, z.health.Value));
         Assert.NotNull(Find.Named("explosionEffect(Clone)"));
+        Gm.PlaySound("kill_player", Vector3.zero, false, 1f);
+        Run("wait 1.2");
+        Assert.Contains(Find.All<AudioSource>(), a => a.clip?.name == "kill_player");
     }
 
     [Fact]
@@ -258,5 +270,6 @@ public class CombatTests : Game
         Assert.Equal(Pc.maxHealth, Pc.health.Value);
         Assert.Contains("DeathOverlay: colour RGBA(0.000, 0.000, 0.000, 0.000)", Screen);
         Assert.Equal(24, Pc.ammo[WeaponScriptableObject.WeaponType.Pistol]);
+        Assert.DoesNotContain("Exception", Log);
     }
 }
