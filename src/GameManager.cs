@@ -120,6 +120,18 @@ public class GameManager : NetworkBehaviour
         NetworkManager.Singleton.OnClientDisconnectCallback += ClientDisconnected;
     }
 
+    public override void OnDestroy()
+    {
+        // The network manager can outlive this scene; a reloaded scene's GameManager subscribes anew
+        if (NetworkManager.Singleton != null)
+        {
+            NetworkManager.Singleton.OnClientConnectedCallback -= ClientStart;
+            NetworkManager.Singleton.OnServerStarted -= ServerStarted;
+            NetworkManager.Singleton.OnClientDisconnectCallback -= ClientDisconnected;
+        }
+        base.OnDestroy();
+    }
+
     public PlayerMatchInfo FetchLocalPlayerMatchInfo()
     {
         return playerMatchInfos[GetLocalPlayerMatchInfoIndex()];
@@ -305,7 +317,7 @@ public class GameManager : NetworkBehaviour
             JoinGame("127.0.0.1");
         }
 
-        if(Input.GetKeyDown(KeyCode.C))
+        if(Input.GetKeyDown(KeyCode.C) && GetLocalPlayerMatchInfoIndex() != -1)
         {
             GiveMoneyServerRPC(NetworkManager.Singleton.LocalClientId, playerMatchInfos[GetLocalPlayerMatchInfoIndex()].gold * 0.2f);
         }
@@ -528,7 +540,7 @@ public class GameManager : NetworkBehaviour
         {
             PlayerMatchInfo temp = playerMatchInfos[i];
             temp.score = 0;
-            temp.gold = 0;
+            temp.gold = startingGold;
 
             playerMatchInfos[i] = temp;
         }

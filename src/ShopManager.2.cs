@@ -35,7 +35,7 @@ public class ShopManager : MonoBehaviour
     void Update()
     {
         
-        if(Input.GetKeyDown(KeyCode.U))
+        if(Input.GetKeyDown(KeyCode.U) && GameManager.instance.localPC != null)
         Upgrade(GameManager.instance.localPC.curGlobalWeaponIndex.Value);
     }
 
@@ -161,6 +161,7 @@ public class ShopManager : MonoBehaviour
 
     public void SellItem(int itemSlotIndex)
     {
+        GameManager.instance.AddGoldServerRPC(GameManager.instance.GetLocalPlayerMatchInfoIndex(), GameManager.instance.localPC.weapons[itemSlotIndex].value);
         GameManager.instance.localPC.weapons[itemSlotIndex] = null;
 
         GameManager.instance.localPC.pwc.ChangeWeapon(GameManager.instance.localPC.pwc.curWeaponIndex);

@@ -39,6 +39,7 @@ public class SteamManager : MonoBehaviour
             // only one instance
             DontDestroyOnLoad(gameObject); // no destroy in offline <-> online loads
             Instance = this;
+            daRealOne = true;
 
             try
             {
@@ -138,9 +139,13 @@ public class SteamManager : MonoBehaviour
 
     }
 
-    public void JoinLobby(Lobby lobby)
+    public async void JoinLobby(Lobby lobby)
     {
-        lobby.Join();
+        if (await lobby.Join() != RoomEnter.Success)
+        {
+            Debug.Log("Failed to join lobby");
+            return;
+        }
         curLobby = lobby;
 
         // the lobby id updates asynchronously, so wait before joining
@@ -182,7 +187,7 @@ public class SteamManager : MonoBehaviour
         {
             Debug.Log(e);
             Debug.Log("Error fetching multiplayer lobbies");
-            return true;
+            return false;
         }
     }
 
@@ -199,6 +204,7 @@ public class SteamManager : MonoBehaviour
 
     private void OnDisable()
     {
+        SceneManager.sceneLoaded -= OnSceneLoaded;
         if (!daRealOne) return;
         
         gameCleanup();
@@ -206,6 +212,7 @@ public class SteamManager : MonoBehaviour
 
     private void OnDestroy()
     {
+        SteamMatchmaking.OnLobbyMemberJoined -= OnLobbyMemberJoinedCallback;
         if (!daRealOne) return;
         
         gameCleanup();

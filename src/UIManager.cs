@@ -43,7 +43,7 @@ public class UIManager : MonoBehaviour
         {
             waveCounterUI.text = "Wave: " + GameManager.instance.currentWave.Value.ToString() + "/" + GameManager.instance.victoryWave.ToString();
 
-            if(GameManager.instance.localPC.pwc.curGun != null)
+            if(GameManager.instance.localPC != null && GameManager.instance.localPC.pwc.curGun != null)
             {
                 if (GameManager.instance.localPC.pwc.curGun.isMelee)
                 {

@@ -11,5 +11,5 @@ public class UtilityItemSO : BaseItemSO
 
     public string ItemName { get; set; }
     public float Value { get; set; }
-    public ShopItemSO.ItemType itemType { get; set; }
+    public new ShopItemSO.ItemType itemType { get => (ShopItemSO.ItemType)base.itemType; set => base.itemType = (BaseItemSO.ItemType)value; }
 }

@@ -177,7 +177,7 @@ public class CombatTests : Game
         Assert.Contains("WinText: You Win!", Screen);
         Run("wait 4");
         Assert.DoesNotContain("WinText", Screen);
-        Assert.Equal(0f, Gm.FetchLocalPlayerMatchInfo().gold);
+        Assert.Equal(Gm.startingGold, Gm.FetchLocalPlayerMatchInfo().gold);
         Assert.Equal(1, Gm.currentWave.Value);
     }
 

@@ -14,6 +14,7 @@ public class MenuTests : Game
         Assert.Contains("Ammo: 24", screen);
         Assert.Equal(new[] { "Pistol", "Knife", null }, Pc.weapons.ConvertAll(w => w?.itemName));
         Assert.True(Gm.IsHost);
+        Assert.False(Steamworks.SteamClient.IsValid);
     }
 
     [Fact]

@@ -92,6 +92,11 @@ public class SteamTests : Game
         Assert.Contains("ServerTitle: " + name + "\nPlayerCount: 1/10", Screen);
         Run("click " + name);
         Assert.Contains("LobbyTitle: " + name + "\nLobbyDescription: Started at ", Screen);
+        Steamworks.Data.Lobby full = SteamManager.Instance.lobbies[0];
+        full.MaxMembers = 1;
+        Run("click Join Lobby", "wait 2.1");
+        Assert.Contains("Join Lobby: [button]", Screen);
+        full.MaxMembers = 10;
         Run("click Join Lobby");
         OtherProcess.RealTime(2.2);
         Assert.True(OtherProcess.RunWhile(owner, () => Gm.localPC != null));

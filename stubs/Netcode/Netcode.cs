@@ -145,6 +145,7 @@ namespace Unity.Netcode
         public bool IsLocalPlayer => Owner != null && Owner.IsLocalPlayer;
         public ulong OwnerClientId => Owner != null ? Owner.OwnerClientId : 0;
         public virtual void OnNetworkSpawn() { }
+        public virtual void OnDestroy() { }
     }
 
     public class NetworkClient

@@ -23,6 +23,8 @@ namespace Steamworks
         public override string ToString() => Value.ToString();
     }
 
+    public enum RoomEnter { Success = 1, Full = 4 }
+
     public struct Friend
     {
         public SteamId Id;
@@ -167,10 +169,12 @@ namespace Steamworks.Data
         }
         public string GetData(string key) => Get("data." + key);
 
-        public Task Join()
+        public Task<RoomEnter> Join()
         {
-            if (!Members.Contains(SteamClient.SteamId.Value)) Set("members", string.Join(",", Members.Append(SteamClient.SteamId.Value)));
-            return Task.CompletedTask;
+            if (Members.Contains(SteamClient.SteamId.Value)) return Task.FromResult(RoomEnter.Success);
+            if (MemberCount >= MaxMembers) return Task.FromResult(RoomEnter.Full);
+            Set("members", string.Join(",", Members.Append(SteamClient.SteamId.Value)));
+            return Task.FromResult(RoomEnter.Success);
         }
     }
 }
