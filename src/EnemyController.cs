@@ -314,7 +314,7 @@ public class EnemyController : NetworkBehaviour, IHealth
     IHealth DamageCastSingle(Vector3 pos, float radius, LayerMask mask)
     {
         Collider[] hits = Physics.OverlapSphere(pos, radius, mask);
-        IHealth healths = null;
+        IHealth firstHurtObject = null;
 
         for (int i = 0; i < hits.Length; i++)
         {
@@ -332,12 +332,12 @@ public class EnemyController : NetworkBehaviour, IHealth
 
             if (hurtObject != null)
             {
-                healths = hurtObject;
+                firstHurtObject = hurtObject;
                 break;
             }
         }
 
-        return healths;
+        return firstHurtObject;
     }
 
     void UpdatePathLogic()
@@ -409,12 +409,12 @@ public class EnemyController : NetworkBehaviour, IHealth
         return middle / GameManager.instance.players.Count;
     }
 
-    GameObject FindClosest(List<GameObject> a)
+    GameObject FindClosest(List<GameObject> gameObjects)
     {
         // sort by dist
         float distance = Mathf.Infinity;
         GameObject closest = null;
-        foreach (GameObject go in a)
+        foreach (GameObject go in gameObjects)
         {
             float curDistance = Vector3.Distance(transform.position, go.transform.position);
             if (curDistance < distance)

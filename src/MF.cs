@@ -12,15 +12,15 @@ public class MF
 
     public static List<IHealth> DamageCast(Vector3 pos,float radius, TargetType targetPlayers = TargetType.Player)
     {
-        Collider[] gameObjects = Physics.OverlapSphere(pos, radius);
+        Collider[] colliders = Physics.OverlapSphere(pos, radius);
 
-        List<IHealth> playerControllers = new List<IHealth>();
-        for (int i = 0; i < gameObjects.Length; i++)
+        List<IHealth> targets = new List<IHealth>();
+        for (int i = 0; i < colliders.Length; i++)
         {
-            IHealth healthScript = gameObjects[i].transform.root.GetComponent<IHealth>();
+            IHealth healthScript = colliders[i].transform.root.GetComponent<IHealth>();
             if (healthScript != null)
             {
-                PlayerController pc = gameObjects[i].transform.root.GetComponent<PlayerController>();
+                PlayerController pc = colliders[i].transform.root.GetComponent<PlayerController>();
                 if (targetPlayers == TargetType.Player && pc == null)
                 {
                     continue;
@@ -29,12 +29,12 @@ public class MF
                 {
                     continue;
                 }
-                if(!playerControllers.Contains(healthScript))
-                playerControllers.Add(healthScript);
+                if(!targets.Contains(healthScript))
+                targets.Add(healthScript);
             }
         }
 
-        return playerControllers;
+        return targets;
     }
 
     public static Transform FindChildWithTag(Transform parent, string tag)

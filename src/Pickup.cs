@@ -32,9 +32,9 @@ public class Pickup : NetworkBehaviour, IInteractable
         if (item.itemType == BaseItemSO.ItemType.Weapon)
         {
             // instantiate a version of the weapon
-            GameObject copy_gun = Instantiate(((WeaponScriptableObject)item).gunPrefab, transform);
+            GameObject gunCopy = Instantiate(((WeaponScriptableObject)item).gunPrefab, transform);
 
-            Transform t = FindChildWithTag(copy_gun.transform, "BoundingBoxMesh");
+            Transform t = FindChildWithTag(gunCopy.transform, "BoundingBoxMesh");
 
             if(t != null)
             {

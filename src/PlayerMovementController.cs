@@ -305,15 +305,15 @@ public class PlayerMovementController : MonoBehaviour
             return;
         }
 
-        float resultantFOV = lookSensitivity;
+        float resultantSensitivity = lookSensitivity;
         if (pc.pwc.gunState == PlayerWeaponController.GunState.Scoped)
         {
             // Scoped look scales by the current to base FOV ratio; e.g. 40 over 80 halves
             // sensitivity.
-            resultantFOV *= cam.fieldOfView / pc.fov;
+            resultantSensitivity *= cam.fieldOfView / pc.fov;
         }
 
-        cameraPitch -= lookInput.y * Time.deltaTime * resultantFOV * GameManager.instance.settingsManager.gameSettings.lookSensitivity;
+        cameraPitch -= lookInput.y * Time.deltaTime * resultantSensitivity * GameManager.instance.settingsManager.gameSettings.lookSensitivity;
 
         List<CameraForce> newForces = new();
         for (int i = 0; i < cameraForces.Count; i++)
@@ -334,7 +334,7 @@ public class PlayerMovementController : MonoBehaviour
         // Clamped after recoil is added so forces cannot turn the view past straight up or down.
         cameraPitch = Mathf.Clamp(cameraPitch, -90f, 90f);
         cameraHolder.localRotation = Quaternion.Euler(cameraPitch, 0f, 0f);
-        playerYaw += resultantFOV * Time.deltaTime * lookInput.x * GameManager.instance.settingsManager.gameSettings.lookSensitivity;
+        playerYaw += resultantSensitivity * Time.deltaTime * lookInput.x * GameManager.instance.settingsManager.gameSettings.lookSensitivity;
         transform.rotation = Quaternion.Euler(new Vector3(0f, playerYaw, 0f));
     }
 

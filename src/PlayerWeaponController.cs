@@ -37,7 +37,7 @@ public class PlayerWeaponController : MonoBehaviour
     private float curSpread;
     private float recoilProgress;
     private Quaternion calculatedGunRotation;
-    private Vector3 calculateGunPosition;
+    private Vector3 calculatedGunPosition;
     private bool fireInput;
     private bool scopeInput;
     // states
@@ -155,7 +155,7 @@ public class PlayerWeaponController : MonoBehaviour
         var posMult = gunDragLinearMultiplier * Time.fixedDeltaTime / curGun.weightClass.gunSwayLinearMultiplier;
         
         calculatedGunRotation = Quaternion.Lerp(calculatedGunRotation, pc.cameraHolder.transform.rotation, rotMult);
-        calculateGunPosition = Vector3.MoveTowards(calculateGunPosition, pc.cameraHolder.transform.position, posMult);
+        calculatedGunPosition = Vector3.MoveTowards(calculatedGunPosition, pc.cameraHolder.transform.position, posMult);
         gunRigParent.rotation = calculatedGunRotation;
         // The gun lags behind movement by velocity divided by the drag factor; e.g. 6 m/s over 50
         // moves it back 0.12 units.
@@ -537,7 +537,7 @@ public class PlayerWeaponController : MonoBehaviour
         }
     }
 
-    public void GlobalWeaponIndexChanged(int x, int y)
+    public void GlobalWeaponIndexChanged(int previous, int current)
     {
         // Remote copies rebuild the model when the synced index changes; the owner does this in
         // ChangeWeapon.

@@ -43,10 +43,10 @@ public class Projectile : NetworkBehaviour
         }
     }
 
-    public void SetTracking(Transform x)
+    public void SetTracking(Transform target)
     {
         isTracking = true;
-        trackTransform = x;
+        trackTransform = target;
     }
 
     public void ReleaseTracking()
@@ -71,10 +71,10 @@ public class Projectile : NetworkBehaviour
         }
         hasDetonated = true;
 
-        List<IHealth> _hit = MF.DamageCast(transform.position, explosionRadius, targetPlayers);
-        for (int i = 0; i < _hit.Count; i++)
+        List<IHealth> hitTargets = MF.DamageCast(transform.position, explosionRadius, targetPlayers);
+        for (int i = 0; i < hitTargets.Count; i++)
         {
-            _hit[i].TakeDamage(damage, originID, false);
+            hitTargets[i].TakeDamage(damage, originID, false);
             // Hit sounds are staggered by 0.1 seconds per target, so with three hits they play at
             // 0, 0.1 and 0.2 seconds.
             if (targetPlayers != MF.TargetType.Player)

@@ -44,7 +44,7 @@ public class ShopManager : MonoBehaviour
         CheckUpgrade();
     }
 
-    void CheckUpgradeWeaponSwapDelegate(int x, int y)
+    void CheckUpgradeWeaponSwapDelegate(int previous, int current)
     {
         CheckUpgrade();
     }

@@ -29,7 +29,7 @@ public class SteamManager : MonoBehaviour
 
     bool applicationHasQuit;
 
-    bool daRealOne = false;
+    bool isActiveInstance = false;
 
 
     public void Awake()
@@ -39,7 +39,7 @@ public class SteamManager : MonoBehaviour
             // only one instance
             DontDestroyOnLoad(gameObject); // no destroy in offline <-> online loads
             Instance = this;
-            daRealOne = true;
+            isActiveInstance = true;
 
             try
             {
@@ -205,7 +205,7 @@ public class SteamManager : MonoBehaviour
     private void OnDisable()
     {
         SceneManager.sceneLoaded -= OnSceneLoaded;
-        if (!daRealOne) return;
+        if (!isActiveInstance) return;
         
         gameCleanup();
     }
@@ -213,14 +213,14 @@ public class SteamManager : MonoBehaviour
     private void OnDestroy()
     {
         SteamMatchmaking.OnLobbyMemberJoined -= OnLobbyMemberJoinedCallback;
-        if (!daRealOne) return;
+        if (!isActiveInstance) return;
         
         gameCleanup();
     }
 
     private void OnApplicationQuit()
     {
-        if (!daRealOne) return;
+        if (!isActiveInstance) return;
         
         gameCleanup();
     }

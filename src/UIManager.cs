@@ -91,10 +91,10 @@ public class UIManager : MonoBehaviour
         deathOverlayUI.color = color;
     }
 
-    public void SetWinText(string x)
+    public void SetWinText(string text)
     {
         winText.SetActive(true);
-        winText.GetComponent<TextMeshProUGUI>().text = x;
+        winText.GetComponent<TextMeshProUGUI>().text = text;
     }
 
     public void OpenEscapeMenu()

@@ -24,8 +24,8 @@ public class VFXManager : MonoBehaviour
 
     public void SpawnBloodImpact(Vector3 pos,Quaternion rot,Transform parent)
     {
-        GameObject tempTrail = Instantiate(bloodImpactPrefab,pos,rot);
-        tempTrail.transform.parent = parent;
+        GameObject bloodImpact = Instantiate(bloodImpactPrefab,pos,rot);
+        bloodImpact.transform.parent = parent;
     }
     public void CreateBulletTrail(Vector3 start,Vector3 end,Transform parent,float lifetime = 0.1f)
     {
