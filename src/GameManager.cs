@@ -366,7 +366,7 @@ public class GameManager : NetworkBehaviour
         // Give weapon to player
         if (item.itemType == BaseItemSO.ItemType.Weapon)
         {
-            if(localPC.ActiveWeaponCount() == 3)
+            if(localPC.ActiveWeaponCount() == localPC.pwc.maxWeaponCount)
             {
                 PlaySound("cancel", Vector3.zero, false);
                 return false;
@@ -479,7 +479,7 @@ public class GameManager : NetworkBehaviour
     public void JoinGame(string ip)
     {
         isUsingSteam = false;
-        instance.transport.SetConnectionData(ip,(ushort) 7777);
+        instance.transport.SetConnectionData(ip, 7777);
         NetworkManager.Singleton.NetworkConfig.NetworkTransport = FindObjectOfType<UnityTransport>();
         NetworkManager.Singleton.StartClient();
     }
@@ -496,7 +496,7 @@ public class GameManager : NetworkBehaviour
     {
         isUsingSteam = true;
         fpTransport = FindObjectOfType<FacepunchTransport>();
-        fpTransport.targetSteamId = (ulong) SteamManager.Instance.curLobby.Owner.Id;
+        fpTransport.targetSteamId = SteamManager.Instance.curLobby.Owner.Id;
         NetworkManager.Singleton.NetworkConfig.NetworkTransport = fpTransport;
         NetworkManager.Singleton.StartClient();
     }
@@ -747,7 +747,7 @@ public class GameManager : NetworkBehaviour
             return nicknameCode == other.nicknameCode && score == other.score && clientID == other.clientID && gold == other.gold;
         }
 
-        // Equsls(object) and GetHashCode are overriden to make the compiler not yell at us
+        // Equals(object) and GetHashCode are overridden to make the compiler not yell at us
         public override bool Equals(object obj)
         {
             if (obj is PlayerMatchInfo)

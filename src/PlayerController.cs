@@ -312,11 +312,9 @@ public class PlayerController : NetworkBehaviour, IHealth
     [ServerRpc(RequireOwnership = false)]
     private void TakeDamageServerRPC(float damage, ulong originID, bool isPvp = true)
     {
-        PlayerController pc = this;
-
-        if (pc.health.Value <= 0) return;
-        pc.health.Value -= damage;
-        if (pc.health.Value <= 0)
+        if (health.Value <= 0) return;
+        health.Value -= damage;
+        if (health.Value <= 0)
         {
             if (isPvp)
             {

@@ -189,12 +189,12 @@ public class PlayerWeaponController : MonoBehaviour
         if (recoilProgress < curGun.recoilBackwardsTime)
         {
             gunHolder.localPosition = Vector3.Lerp(Vector3.zero, maxOffset, Easings.EaseOutExpo(backT));
-            gunHolder.localRotation = Quaternion.Lerp(Quaternion.Euler(0, 0f, 0f), maxRotation, Easings.EaseOutExpo(backT));
+            gunHolder.localRotation = Quaternion.Lerp(Quaternion.identity, maxRotation, Easings.EaseOutExpo(backT));
         }
         if (recoilProgress >= curGun.recoilBackwardsTime)
         {
             gunHolder.localPosition = Vector3.Lerp(maxOffset, Vector3.zero, forwardT);
-            gunHolder.localRotation = Quaternion.Lerp(maxRotation, Quaternion.Euler(0, 0f, 0f), forwardT);
+            gunHolder.localRotation = Quaternion.Lerp(maxRotation, Quaternion.identity, forwardT);
         }
         Debug.Log(scopeParent.InverseTransformPoint(gunHolder.position));
     }
@@ -349,8 +349,7 @@ public class PlayerWeaponController : MonoBehaviour
 
         if (!curGun.isMelee)
         {
-            Animator anim = pc.anim;
-            anim.SetTrigger("Fire");
+            pc.anim.SetTrigger("Fire");
             curSpread = Mathf.MoveTowards(curSpread, curGun.maxSpread, curGun.spreadGain);
             recoilProgress = 0f;
 

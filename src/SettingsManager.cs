@@ -47,9 +47,7 @@ public class SettingsManager : MonoBehaviour
         if (File.Exists(path))
         {
             string jsonData = File.ReadAllText(path);
-            GameSettings tempGameData = JsonUtility.FromJson<GameSettings>(jsonData);
-
-            gameSettings = tempGameData;
+            gameSettings = JsonUtility.FromJson<GameSettings>(jsonData);
         }
 
         UpdateGameSettingsUI();

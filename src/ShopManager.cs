@@ -144,9 +144,7 @@ public class ShopManager : MonoBehaviour
             return false;
         }
 
-        bool CantBuy = GameManager.instance.GiveItemLocal(item);
-
-        if (CantBuy)
+        if (GameManager.instance.GiveItemLocal(item))
         {
             GameManager.instance.AddGoldServerRPC(localPlayerMatchInfoIndex, -item.value);
             UpdateShop();

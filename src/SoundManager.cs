@@ -61,7 +61,7 @@ public class SoundManager : MonoBehaviour
 
     public void AgroZombies(Vector3 pos, float volume)
     {
-        Collider[] zombies = Physics.OverlapSphere(pos,agroScanRadius,(int)GameManager.instance.targetEnemiesLayerMask);
+        Collider[] zombies = Physics.OverlapSphere(pos,agroScanRadius,GameManager.instance.targetEnemiesLayerMask);
 
         List<Transform> agroedZombies = new List<Transform>();
 

@@ -62,7 +62,7 @@ public class WaveManager : MonoBehaviour
                 EnemyUnit enemyUnit = new EnemyUnit();
 
                 enemyUnit.enemyPrefab = waveTemplate.enemies[i].enemyPrefab;
-                enemyUnit.unitCount = (int)(Mathf.RoundToInt(Mathf.Max(curWave - waveTemplate.enemies[i].startWave, 0) * waveTemplate.enemies[i].multiplier));
+                enemyUnit.unitCount = Mathf.RoundToInt(Mathf.Max(curWave - waveTemplate.enemies[i].startWave, 0) * waveTemplate.enemies[i].multiplier);
                 enemyUnit.unitCount += (int)(enemyUnit.unitCount * (Random.value - 0.5f) * 2 * waveTemplate.enemies[i].jitter);
                 waveContents.enemies.Add(enemyUnit);
             }
