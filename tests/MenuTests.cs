@@ -28,7 +28,7 @@ public class MenuTests : Game
     }
 }
 
-public class MenuJobsTests : Game
+public class MenuScreenTests : Game
 {
     [Fact]
     public void DropdownSampleShowsBothValuesOrAsksForAChoice()
