@@ -137,11 +137,11 @@ public class GameManager : NetworkBehaviour
         return playerMatchInfos[GetLocalPlayerMatchInfoIndex()];
     }
 
-    public void IncrementScore(int playerIndex)
+    public void IncrementScore(int clientID)
     {
         for (int i = 0; i < playerMatchInfos.Count; i++)
         {
-            if(playerMatchInfos[i].clientID == playerIndex)
+            if(playerMatchInfos[i].clientID == clientID)
             {
                 PlayerMatchInfo values = playerMatchInfos[i];
                 values.score++;
@@ -151,11 +151,11 @@ public class GameManager : NetworkBehaviour
         }
     }
 
-    public void AddGold(int playerIndex, float gold)
+    public void AddGold(int clientID, float gold)
     {
         for (int i = 0; i < playerMatchInfos.Count; i++)
             {
-                if(playerMatchInfos[i].clientID == playerIndex)
+                if(playerMatchInfos[i].clientID == clientID)
                 {
                     PlayerMatchInfo values = playerMatchInfos[i];
                     values.gold += gold;
@@ -166,9 +166,9 @@ public class GameManager : NetworkBehaviour
     }
 
     [ServerRpc(RequireOwnership = false)]
-    public void AddGoldServerRPC(int playerIndex, float gold)
+    public void AddGoldServerRPC(int clientID, float gold)
     {
-        AddGold(playerIndex, gold);
+        AddGold(clientID, gold);
     }
 
     [ServerRpc(RequireOwnership = false)]
@@ -558,32 +558,32 @@ public class GameManager : NetworkBehaviour
 
     // Telling the server to spawn the sound for the other players
     [ServerRpc(RequireOwnership = false)]
-    void SpawnSoundServerRPC(string effectIndex, Vector3 pos, ulong originID, float delay = 0f)
+    void SpawnSoundServerRPC(string soundID, Vector3 pos, ulong originID, float delay = 0f)
     {
-        SpawnSoundClientRPC(effectIndex, pos, originID, delay);
+        SpawnSoundClientRPC(soundID, pos, originID, delay);
     }
 
     // Actually propagating the sound to all the other clients
     [ClientRpc]
-    void SpawnSoundClientRPC(string effectIndex, Vector3 pos, ulong originID, float delay = 0f)
+    void SpawnSoundClientRPC(string soundID, Vector3 pos, ulong originID, float delay = 0f)
     {
         if (originID == NetworkManager.Singleton.LocalClientId)
         {
             return;
         }
 
-        PlaySound(effectIndex, pos, false, delay);
+        PlaySound(soundID, pos, false, delay);
     }
 
     [ClientRpc]
-    public void SpawnSoundTargetedClientRPC(string effectIndex, Vector3 pos, ulong targetID, float delay = 0f)
+    public void SpawnSoundTargetedClientRPC(string soundID, Vector3 pos, ulong targetID, float delay = 0f)
     {
         if (targetID != NetworkManager.Singleton.LocalClientId)
         {
             return;
         }
 
-        PlaySound(effectIndex, pos, false, delay);
+        PlaySound(soundID, pos, false, delay);
     }
 
     public void SpawnEffect(string vfxId, Vector3 pos, bool propagate = true)
