@@ -210,6 +210,7 @@ public class PlayerController : NetworkBehaviour, IHealth
         {
             transform.position = GameManager.instance.respawnPoints[UnityEngine.Random.Range(0, GameManager.instance.respawnPoints.Length)].position;
             GameManager.instance.Invoke("RespawnPlayer", 3);
+            StopCoroutine("HurtFlash");
             GameManager.instance.uiManager.SetDeathOverlay(new Color(.5f, .5f, .5f, .8f));
         }
         else

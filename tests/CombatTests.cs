@@ -270,6 +270,11 @@ public class CombatTests : Game
         Assert.Equal(Pc.maxHealth, Pc.health.Value);
         Assert.Contains("DeathOverlay: colour RGBA(0.000, 0.000, 0.000, 0.000)", Screen);
         Assert.Equal(24, Pc.ammo[WeaponScriptableObject.WeaponType.Pistol]);
+
+        Pc.TakeDamage(10, 0, false);
+        Pc.TakeDamage(100, 0, false);
+        Run("wait 0.2");
+        Assert.Contains("DeathOverlay: colour RGBA(0.500, 0.500, 0.500, 0.800)", Screen);
         Assert.DoesNotContain("Exception", Log);
     }
 }

@@ -122,7 +122,12 @@ namespace UnityEngine
         public void Invoke(string methodName, float time) => Engine.invokes.Add(new Engine.Timer { owner = this, method = methodName, at = Time.time + time });
         public void CancelInvoke(string methodName) => Engine.invokes.RemoveAll(t => t.owner == this && t.method == methodName);
 
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine((IEnumerator)Engine.Send(this, methodName));
+        public Coroutine StartCoroutine(string methodName)
+        {
+            Coroutine c = StartCoroutine((IEnumerator)Engine.Send(this, methodName));
+            c.method = methodName;
+            return c;
+        }
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
@@ -131,12 +136,15 @@ namespace UnityEngine
             Engine.Advance(c);
             return c;
         }
+
+        public void StopCoroutine(string methodName) => Engine.coroutines.RemoveAll(c => c.owner == this && c.method == methodName);
     }
 
     public class Coroutine
     {
         internal MonoBehaviour owner;
         internal IEnumerator routine;
+        internal string method;
         internal float resumeAt;
     }
 
