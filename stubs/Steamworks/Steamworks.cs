@@ -147,7 +147,10 @@ namespace Steamworks.Data
         {
             Dictionary<string, string> all = Read();
             all[key] = value;
-            File.WriteAllLines(FilePath, all.Select(p => p.Key + "=" + p.Value));
+            // written aside and moved in whole, so another process never reads it half written
+            string written = Path.Combine(SteamClient.Folder, "writing_" + Guid.NewGuid().ToString("N"));
+            File.WriteAllLines(written, all.Select(p => p.Key + "=" + p.Value));
+            File.Move(written, FilePath, true);
         }
 
         internal ulong[] Members => Get("members").Split(',', StringSplitOptions.RemoveEmptyEntries).Select(ulong.Parse).ToArray();
